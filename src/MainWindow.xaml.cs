@@ -517,7 +517,7 @@ namespace RoboServiceWizard
             }
             catch (Exception)
             {
-                return false;
+                throw;
             }
         }
 

@@ -46,11 +46,13 @@ namespace RoboServiceWizard.Tests
         [Fact]
         public void SettingOutlivesTheSession()
         {
-            Assert.Equal(m_strInstallFolder, RoboService.InstallFolder);
-            Assert.Equal("3.9", RoboService.InstallVersion);
             RoboService.SetProperty("Upload Folder", "C:\\outbox=1");
-            RoboService.RoboEndSession();
+            Assert.Equal("3.9", RoboService.InstallVersion);
 
+            // Another version installed meanwhile is seen once the session ends, as RoboVersionOK expects
+            Environment.SetEnvironmentVariable("ROBOFTPAUTOMATION_VERSION", "4.0");
+            RoboService.RoboEndSession();
+            Assert.Equal("4.0", RoboService.InstallVersion);
             Assert.Equal("C:\\outbox=1", RoboService.GetProperty("Upload Folder"));
             Assert.Equal("", RoboService.GetProperty("Archive Folder"));
         }
