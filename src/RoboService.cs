@@ -4,8 +4,8 @@ using ROBOFTPAUTOMATIONLib;
 namespace RoboServiceWizard
 {
     /// <summary>
-    /// The wizard's link to Robo-FTP through its automation library: one shared session, the settings that Robo-FTP
-    /// keeps for the wizard and the service's script, and the Robo-FTP Windows service of one name.
+    /// The wizard's link to the host FTP client through its automation library: one shared session, the settings that the host
+    /// keeps for the wizard and the service's script, and the host's Windows service of one name.
     /// </summary>
     public class RoboService
     {
@@ -40,7 +40,7 @@ namespace RoboServiceWizard
         public string ScriptFile { get; set; }
 
         /// <summary>
-        /// Robo-FTP's install folder, or "" when it is not installed.
+        /// The host's install folder, or "" when it is not installed.
         /// </summary>
         public static string InstallFolder
         {
@@ -52,7 +52,7 @@ namespace RoboServiceWizard
         }
 
         /// <summary>
-        /// Robo-FTP's version, such as 3.9, or "" when it is not installed.
+        /// The host's version, such as 3.9, or "" when it is not installed.
         /// </summary>
         public static string InstallVersion
         {
@@ -72,7 +72,7 @@ namespace RoboServiceWizard
         }
 
         /// <summary>
-        /// Runs one script command.  A failure throws Robo-FTP's error text when bThrow is true and is passed over otherwise.
+        /// Runs one script command.  A failure throws the host's error text when bThrow is true and is passed over otherwise.
         /// </summary>
         public static void RoboRunCommand(string strCommand, bool bThrow)
         {
@@ -84,7 +84,7 @@ namespace RoboServiceWizard
         }
 
         /// <summary>
-        /// A saved setting, or "" when it was never set or Robo-FTP is not installed.
+        /// A saved setting, or "" when it was never set or the host is not installed.
         /// </summary>
         public static string GetProperty(string strName)
         {
@@ -123,7 +123,7 @@ namespace RoboServiceWizard
             return s_Session;
         }
 
-        // The shared session, or null when Robo-FTP is not installed.
+        // The shared session, or null when the host is not installed.
         private static AutomationSession SessionIfInstalled()
         {
             try

@@ -49,7 +49,7 @@ GETPROPERTY 'SMTP Username' smtpuser
 GETPROPERTY 'SMTP Password' smtppw
 GETPROPERTY 'SMTP From' smtpfrom
 GETPROPERTY 'SMTP To' smtpto
-CREATEMAIL 'Robo-FTP Notifications' '%smtpfrom%' 'Robo-FTP transfer failed' 'The service could not transfer files; see its log.' ''
+CREATEMAIL 'Service Notifications' '%smtpfrom%' 'Transfer failed' 'The service could not transfer files; see its log.' ''
 SENDMAIL '%smtpserver%' '' '%smtpto%' %smtpssl% /port=%smtpport% /user='%smtpuser%' /pw='%smtppw%'
 
 :wait
