@@ -159,9 +159,10 @@ namespace ROBOFTPAUTOMATIONLib
                         return strWord + " failed: not logged on to a site.";
                     }
                     m_bLoggedOn = strWord != "FTPLOGOFF";
-                    if (strWord == "SENDFILE" && !File.Exists(FirstArgument(strArgs)))
+                    string strFile = FirstArgument(strArgs);
+                    if (strWord == "SENDFILE" && !File.Exists(strFile))
                     {
-                        return "SENDFILE failed: local file not found: " + FirstArgument(strArgs);
+                        return "SENDFILE failed: local file not found: " + strFile;
                     }
                     return null;
                 case "CREATEMAIL":
