@@ -370,6 +370,7 @@ namespace RoboServiceWizard
                 string strKeyName = "Software\\Robo-FTP " + m_strRequiredVersion;
                 Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strKeyName);
                 string strInstallDir = (string)key.GetValue("InstallDir", "");
+                key.Close();
                 if (strInstallDir.Length > 0)
                 {
                     return strInstallDir;
@@ -524,7 +525,7 @@ namespace RoboServiceWizard
         private void RoboTestLogonCredentials(string strServer, string strUser, string strPassword)
         {
             // Log onto FTP server
-            string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /trust=ALL /timeout=30 /savehost", strServer);
+            string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /timeout=30 /savehost", strServer);
             strCommand += string.Format(" /user='{0}' /pw='{1}' ", strUser, strPassword);
             RoboService.RoboRunCommand("FTPLOGOFF", false);
             RoboReportCommand(strCommand);
@@ -534,7 +535,7 @@ namespace RoboServiceWizard
         private void RoboTestDirectoryListing(string strServer, string strUser, string strPassword)
         {
             // Log onto FTP server
-            string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /trust=ALL /timeout=30 /savehost", strServer);
+            string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /timeout=30 /savehost", strServer);
             strCommand += string.Format(" /user='{0}' /pw='{1}' ", strUser, strPassword);
             RoboService.RoboRunCommand("FTPLOGOFF", false);
             RoboReportCommand(strCommand);
@@ -550,16 +551,23 @@ namespace RoboServiceWizard
         {
             string strEDITemp = CreateEDILoopbackFile(strIDQualifier, strEDIAddress);
 
-            // Log onto FTP server
-            string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /trust=ALL /timeout=30 /savehost", strServer);
-            strCommand += string.Format(" /user='{0}' /pw='{1}' ", strUser, strPassword);
-            RoboService.RoboRunCommand("FTPLOGOFF", false);
-            RoboReportCommand(strCommand);
+            try
+            {
+                // Log onto FTP server
+                string strCommand = string.Format("FTPLOGON '{0}' /servertype=FTPSIMP /timeout=30 /savehost", strServer);
+                strCommand += string.Format(" /user='{0}' /pw='{1}' ", strUser, strPassword);
+                RoboService.RoboRunCommand("FTPLOGOFF", false);
+                RoboReportCommand(strCommand);
 
-            // Upload the EDI file to the /send folder, delete from source.
-            RoboReportCommand("FTPCD '/send'");
-            RoboReportCommand("SENDFILE '" + strEDITemp + "' /nostatus");
-            System.IO.File.Delete(strEDITemp);
+                // Upload the EDI file to the /send folder
+                RoboReportCommand("FTPCD '/send'");
+                RoboReportCommand("SENDFILE '" + strEDITemp + "' /nostatus");
+            }
+            finally
+            {
+                // Delete it from source, also when the logon or upload failed
+                System.IO.File.Delete(strEDITemp);
+            }
 
             // Download the file from the /receive folder and then delete it from the server.
             RoboReportCommand("FTPCD '/receive'");

@@ -12,7 +12,7 @@ GETPROPERTY 'Download Folder' download
 GETPROPERTY 'Use Email' useemail
 
 :loop
-FTPLOGON '%server%' /servertype=FTPSIMP /trust=ALL /timeout=30 /user='%user%' /pw='%pw%'
+FTPLOGON '%server%' /servertype=FTPSIMP /timeout=30 /user='%user%' /pw='%pw%'
 IFERROR GOTO failed
 
 ; Send each file of the upload folder, then archive or delete it

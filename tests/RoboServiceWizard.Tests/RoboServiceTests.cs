@@ -72,7 +72,7 @@ namespace RoboServiceWizard.Tests
             // The commands of RoboTestLoopback, in its order
             string strFile = Path.GetTempFileName();
             RoboService.RoboRunCommand("FTPLOGOFF", false);
-            RoboService.RoboRunCommand("FTPLOGON '127.0.0.1' /servertype=FTPSIMP /trust=ALL /timeout=30 /savehost /user='u' /pw='p' ", true);
+            RoboService.RoboRunCommand("FTPLOGON '127.0.0.1' /servertype=FTPSIMP /timeout=30 /savehost /user='u' /pw='p' ", true);
             RoboService.RoboRunCommand("FTPCD '/send'", true);
             RoboService.RoboRunCommand("SENDFILE '" + strFile + "' /nostatus", true);
             File.Delete(strFile);
