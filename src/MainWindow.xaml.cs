@@ -201,7 +201,6 @@ namespace RoboServiceWizard
 
                 m_bDidInstall = true;
 
-                RoboService roboService = new RoboService("Robo-FTP");
                 string strInstallFolder = RoboService.InstallFolder;
                 if (strInstallFolder.Length > 0)
                 {
@@ -221,7 +220,6 @@ namespace RoboServiceWizard
             string strPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
             // Don't assume Robo-FTP was using its current install folder.  Query it again.
-            RoboService roboService = new RoboService("Robo-FTP");
             string strInstallFolder = RoboService.InstallFolder;
             if (strInstallFolder.Length > 0)
             {
