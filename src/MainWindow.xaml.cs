@@ -176,7 +176,7 @@ namespace RoboServiceWizard
             {
                 wpWait.Visibility = Visibility.Collapsed;
                 wpRoboRequired.Visibility = Visibility.Visible;
-                MessageBox.Show(this, "An error occurred during installation:\n\n" + ex.Message.ToString(), this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(this, "An error occurred during installation:\n\n" + ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             m_Wizard.CurrentPage.AllowNext = true;
@@ -274,7 +274,7 @@ namespace RoboServiceWizard
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(this, "Unable to create Start Menu shortcut for Wizard\n\n" + ex.Message.ToString(), this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show(this, "Unable to create Start Menu shortcut for Wizard\n\n" + ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
             }
         }
@@ -396,7 +396,7 @@ namespace RoboServiceWizard
 
                 // The version must consist of exactly a major and a minor version, such as 3.9.
                 string[] part = strVersion.Split('.');
-                if (part.GetLength(0) != 2)
+                if (part.Length != 2)
                 {
                     return false;
                 }
@@ -628,7 +628,7 @@ namespace RoboServiceWizard
             }
             catch (Exception ex)
             {
-                TestConnectionResults.Text = "Error: " + ex.Message.ToString();
+                TestConnectionResults.Text = "Error: " + ex.Message;
             }
             m_Wizard.PreviousPage();
             TestConnectionScroll.Visibility = Visibility.Visible;
@@ -652,7 +652,7 @@ namespace RoboServiceWizard
             }
             catch (Exception ex)
             {
-                TestConnectionResults.Text = "Error: " + ex.Message.ToString();
+                TestConnectionResults.Text = "Error: " + ex.Message;
                 TestConnectionResults.Visibility = Visibility.Visible;
             }
             m_Wizard.PreviousPage();
@@ -679,7 +679,7 @@ namespace RoboServiceWizard
             }
             catch (Exception ex)
             {
-                MessageBox.Show(this, ex.Message.ToString(), this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                MessageBox.Show(this, ex.Message, this.Title, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
