@@ -605,11 +605,11 @@ namespace RoboServiceWizard
             TextBox textBoxLogonUser = this.FindName("textBoxCredentials_Username") as TextBox;
             PasswordBox passwordBoxLogonDetail = this.FindName("textBoxCredentials_Password") as PasswordBox;
             Button buttonShowLog = this.FindName("buttonCredentials_ShowLog") as Button;
-            TextBlock textBoxTestResults = this.FindName("TestConnectionResults") as TextBlock;
+            TextBlock textBlockTestResults = this.FindName("TestConnectionResults") as TextBlock;
             textBoxLogonUser.Text = RoboService.GetProperty("Logon Username");
             passwordBoxLogonDetail.Password = RoboService.GetProperty("Logon Detail");
             buttonShowLog.Visibility = Visibility.Hidden;
-            textBoxTestResults.Visibility = Visibility.Hidden;
+            textBlockTestResults.Visibility = Visibility.Hidden;
         }
 
         private void buttonCredentials_TestPreConnection_Click(object sender, RoutedEventArgs e)
